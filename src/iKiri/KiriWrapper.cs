@@ -364,7 +364,7 @@ namespace KiriWrapperLibrary
                         {
                             case (int)KIRI_HW_PLATFORM.KIRI_1U4BAY:
                                 r1 = kiri_setFanSpeed(pHandle, KIRI_FAN_PWM_LOCATION.FAN_PWM_SYSTEM_1, _fan_speed);
-                                r2 = kiri_setFanSpeed(pHandle, KIRI_FAN_PWM_LOCATION.FAN_PWM_SYSTEM_3, _fan_speed);
+                                r2 = kiri_setFanSpeed(pHandle, KIRI_FAN_PWM_LOCATION.FAN_PWM_SYSTEM_2, _fan_speed);
                                 r3 = kiri_setFanSpeed(pHandle, KIRI_FAN_PWM_LOCATION.FAN_PWM_SYSTEM_3, _fan_speed);
                                 break;
 

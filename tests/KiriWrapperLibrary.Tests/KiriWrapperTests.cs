@@ -73,6 +73,7 @@ namespace KiriWrapperLibrary.Tests
         }
 
         [Theory]
+        [InlineData(KIRI_HW_PLATFORM.KIRI_1U4BAY)]
         [InlineData(KIRI_HW_PLATFORM.KIRI_2U12BAY)]
         public void SetFanSpeedSetsEverySystemFanOfTheBoard(KIRI_HW_PLATFORM board)
         {
