@@ -6,17 +6,17 @@ namespace DalroLiaLogLibrary
     {
         public static void Error(string message)
         {
-            Write("ERROR", message);
+            Write(message);
         }
 
         public static void ExceptionError(Exception ex)
         {
-            Write("ERROR", ex.ToString());
+            Write(ex.ToString());
         }
 
-        static void Write(string level, string message)
+        static void Write(string message)
         {
-            Console.Error.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + level + " " + message);
+            Console.Error.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " ERROR " + message);
         }
     }
 }
