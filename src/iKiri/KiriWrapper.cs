@@ -233,7 +233,7 @@ namespace KiriWrapperLibrary
                     kiri_getBoardID(pHandle, ref kiri_id);
                     m_board_id = (int)kiri_id;
                     _id = m_board_id;
-                    int close = kiri_close(pHandle);
+                    kiri_close(pHandle);
                     r = OP_SUCCESS;
                     break;
                 default:
@@ -284,7 +284,7 @@ namespace KiriWrapperLibrary
                     finally
                     {
                         Marshal.FreeCoTaskMem(pbuffer);
-                        int close = kiri_close(pHandle);
+                        kiri_close(pHandle);
                     }
                     break;
                 default:
@@ -334,7 +334,7 @@ namespace KiriWrapperLibrary
                     finally
                     {
                         Marshal.FreeCoTaskMem(pbuffer);
-                        int close = kiri_close(pHandle);
+                        kiri_close(pHandle);
                     }
                     break;
                 default:
@@ -403,7 +403,7 @@ namespace KiriWrapperLibrary
                     }
                     finally
                     {
-                        int close = kiri_close(pHandle);
+                        kiri_close(pHandle);
                     }
                     break;
                 default:
@@ -453,7 +453,7 @@ namespace KiriWrapperLibrary
                     finally
                     {
                         Marshal.FreeCoTaskMem(pbuffer);
-                        int close = kiri_close(pHandle);
+                        kiri_close(pHandle);
                     }
                     break;
                 default:
@@ -490,7 +490,7 @@ namespace KiriWrapperLibrary
                     }
                     finally
                     {
-                        int close = kiri_close(pHandle);
+                        kiri_close(pHandle);
                     }
                     break;
                 default:
@@ -526,7 +526,7 @@ namespace KiriWrapperLibrary
                     }
                     finally
                     {
-                        int close = kiri_close(pHandle);
+                        kiri_close(pHandle);
                     }
                     break;
                 default:
@@ -563,7 +563,7 @@ namespace KiriWrapperLibrary
                     }
                     finally
                     {
-                        int close = kiri_close(pHandle);
+                        kiri_close(pHandle);
                     }
                     break;
                 default:
@@ -602,7 +602,7 @@ namespace KiriWrapperLibrary
                     }
                     finally
                     {
-                        int close = kiri_close(pHandle);
+                        kiri_close(pHandle);
                     }
                     break;
                 default:
@@ -640,7 +640,7 @@ namespace KiriWrapperLibrary
                     }
                     finally
                     {
-                        int close = kiri_close(pHandle);
+                        kiri_close(pHandle);
                     }
                     break;
                 default:
