@@ -266,7 +266,6 @@ namespace KiriWrapperLibrary
                             IntPtr pcurrent = pbuffer;
                             for (int idx = 0; idx < TEMP_ARRAY_COUNT; idx++)
                             {
-                                _tiBuf[idx] = new KIRI_TEMP_INFORMATION();
                                 _tiBuf[idx] = (KIRI_TEMP_INFORMATION)(Marshal.PtrToStructure(pcurrent, typeof(KIRI_TEMP_INFORMATION)));
                                 pcurrent = pcurrent + size;
                             }
@@ -316,7 +315,6 @@ namespace KiriWrapperLibrary
                             IntPtr pcurrent = pbuffer;
                             for (int idx = 0; idx < FAN_ARRAY_COUNT; idx++)
                             {
-                                _fiBuf[idx] = new KIRI_FAN_SPD_INFORMATION();
                                 _fiBuf[idx] = (KIRI_FAN_SPD_INFORMATION)(Marshal.PtrToStructure(pcurrent, typeof(KIRI_FAN_SPD_INFORMATION)));
                                 pcurrent = pcurrent + size;
                             }
@@ -435,7 +433,6 @@ namespace KiriWrapperLibrary
                             IntPtr pcurrent = pbuffer;
                             for (int idx = 0; idx < HDD_ARRAY_COUNT; idx++)
                             {
-                                _hiBuf[idx] = new KIRI_HDD_INFORMATION();
                                 _hiBuf[idx] = (KIRI_HDD_INFORMATION)(Marshal.PtrToStructure(pcurrent, typeof(KIRI_HDD_INFORMATION)));
                                 pcurrent = pcurrent + size;
                             }
